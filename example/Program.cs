@@ -39,7 +39,7 @@ void PrintSettings() => Console.WriteLine("Settings: " + string.Join(", ", plugi
     + string.Join(", ", File.ReadAllLines(plugin.Config.ConfigFilePath).Where(l => l.Contains(" = "))));
 
 Console.WriteLine("\n== Joining a room whose host shares other settings");
-var room = new Room(new Player(2));
+var room = new Room(new Player());
 // As the host's ConfigSync writes it: a line per entry, section, key and value between tabs.
 room.CustomProperties[Plugin.GUID + "_config"] =
     "Air Slash\tEnabled\tTrue\nAir Slash\tSwing Speed\t4\nAir Slash\tCooldown\t0.5\n"

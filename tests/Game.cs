@@ -45,7 +45,7 @@ internal static class Game
 
     internal static Room JoinAsGuest(string hostSettings)
     {
-        var room = new Room(new Player(2));
+        var room = new Room(new Player());
         room.CustomProperties[Plugin.GUID + "_config"] = hostSettings;
         PhotonNetwork.SetRoom(room);
         Engine.Step(SyncFrame);

@@ -95,7 +95,7 @@ public class JobTests
     {
         Level level = NewLevel();
         level.GrabSword();
-        PhotonNetwork.SetRoom(new Room(new Player(2)));
+        PhotonNetwork.SetRoom(new Room(new Player()));
         level.Swing(Down);
         level.Sword.GetComponent<PhotonView>().RPC("AirSlashRPC", RpcTarget.All, Vector3.zero, Vector3.forward);
         Assert.Equal(0, Level.Waves);

@@ -7,7 +7,7 @@ using UnityEngine;
 
 public static class SemiFunc
 {
-    /// <summary>Walls are on the Default layer (0) here; enemies and items stand on others.</summary>
+    /// <summary>The stand-in's own: walls are on the Default layer (0) here; enemies stand on others.</summary>
     public const int VisionObstructLayer = 0;
 
     /// <summary>A game played in a room; singleplayer runs without one.</summary>

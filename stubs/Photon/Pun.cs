@@ -11,7 +11,7 @@ namespace Photon.Pun;
 public static class PhotonNetwork
 {
     public static Room? CurrentRoom { get; private set; }
-    public static Player LocalPlayer { get; } = new(1);
+    public static Player LocalPlayer { get; } = new();
     public static bool InRoom => CurrentRoom != null;
     public static bool IsMasterClient => LocalPlayer.IsMasterClient;
 

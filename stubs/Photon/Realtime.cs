@@ -8,12 +8,6 @@ namespace Photon.Realtime;
 
 public class Player
 {
-    public Player(int actorNumber)
-    {
-        ActorNumber = actorNumber;
-    }
-
-    public int ActorNumber { get; }
     public bool IsMasterClient => PhotonNetwork.CurrentRoom?.MasterClient == this;
 }
 

@@ -160,7 +160,6 @@ public struct Bounds
 [Flags]
 public enum HideFlags
 {
-    None = 0,
     DontUnloadUnusedAsset = 32,
     HideAndDontSave = 61
 }
