@@ -16,9 +16,9 @@ public sealed class Level
 
     public readonly GameObject Sword;
     public readonly GameObject Wall;
-    public readonly PhysGrabObject Grab;
     public readonly EnemyParent NearEnemy;
     public readonly EnemyParent BesideEnemy;
+    private readonly PhysGrabObject _grab;
     private readonly PhysGrabber _grabber;
 
     public Level()
@@ -35,7 +35,7 @@ public sealed class Level
         Sword = new GameObject("Item Melee Sword");
         Sword.transform.position = new Vector3(0f, 1.2f, 0.4f);
         Sword.AddComponent<PhotonView>();
-        Grab = Sword.AddComponent<PhysGrabObject>();
+        _grab = Sword.AddComponent<PhysGrabObject>();
         Sword.AddComponent<ItemMelee>().soundSwing = new Sound();
         var look = new GameObject("Sword Mesh");
         look.transform.SetParent(Sword.transform, false);
@@ -81,8 +81,8 @@ public sealed class Level
 
     public void GrabSword()
     {
-        Grab.grabbed = true;
-        Grab.playerGrabbing.Add(_grabber);
+        _grab.grabbed = true;
+        _grab.playerGrabbing.Add(_grabber);
     }
 
     /// <summary>Moves the held sword at 'velocity' (m/s), one physics step a frame.</summary>

@@ -9,13 +9,13 @@ namespace UnityEngine;
 public class Mesh : Object
 {
     public Vector3[] vertices { get; private set; } = [];
-    public Vector2[] uv { get; private set; } = [];
+    private Vector2[] _uv = [];
     public int[] triangles { get; private set; } = [];
     public Vector3[] normals { get; private set; } = [];
     public Bounds bounds { get; private set; }
 
     public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-    public void SetUVs(int channel, List<Vector2> uvs) => uv = uvs.ToArray();
+    public void SetUVs(int channel, List<Vector2> uvs) => _uv = uvs.ToArray();
     public void SetTriangles(List<int> inTriangles, int submesh) => triangles = inTriangles.ToArray();
 
     /// <summary>Each vertex gets the normalised sum of the normals of the triangles that use it.</summary>
@@ -69,13 +69,13 @@ public class Material : Object
 {
     private readonly Dictionary<string, Color> _colors = new();
     private readonly HashSet<string> _keywords = new();
+    private readonly Shader _shader;
 
     public Material(Shader shader)
     {
-        this.shader = shader;
+        _shader = shader;
     }
 
-    public Shader shader { get; }
     public Color color { get; set; } = new(1f, 1f, 1f);
     public Texture2D? mainTexture { get; set; }
 
