@@ -6,7 +6,6 @@ using BepInEx.Configuration;
 using BepInEx.Logging;
 using ExitGames.Client.Photon;
 using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 
 namespace ModShared;
@@ -114,7 +113,7 @@ internal static class ConfigSync
         {
             // Cleared so this client publishes again if it later becomes host.
             _published = null;
-            if (!((RoomInfo)PhotonNetwork.CurrentRoom).CustomProperties.TryGetValue(_property, out object? value))
+            if (!PhotonNetwork.CurrentRoom.CustomProperties.TryGetValue(_property, out object? value))
             {
                 return;
             }

@@ -68,7 +68,7 @@ public class AirSlashProjectile : MonoBehaviour
         _speed = Plugin.AirSlashSpeed.Value;
         _range = Plugin.AirSlashRange.Value;
         // Only layers that block vision stop the wave.
-        _wallMask = (int)SemiFunc.LayerMaskGetVisionObstruct();
+        _wallMask = SemiFunc.LayerMaskGetVisionObstruct();
     }
 
     private void Update()

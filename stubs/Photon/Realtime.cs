@@ -11,12 +11,7 @@ public class Player
     public bool IsMasterClient => PhotonNetwork.CurrentRoom?.MasterClient == this;
 }
 
-public class RoomInfo
-{
-    public Hashtable CustomProperties { get; } = new();
-}
-
-public class Room : RoomInfo
+public class Room
 {
     public Room(Player masterClient)
     {
@@ -25,6 +20,8 @@ public class Room : RoomInfo
 
     /// <summary>Settable here, the stand-in's own: the host leaving hands the room to another player.</summary>
     public Player MasterClient { get; set; }
+
+    public Hashtable CustomProperties { get; } = new();
 
     public bool SetCustomProperties(Hashtable propertiesToSet)
     {
