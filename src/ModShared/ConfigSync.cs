@@ -21,7 +21,7 @@ namespace ModShared;
 internal static class ConfigSync
 {
     /// <summary>How often the published values are checked for changes.</summary>
-    private const float Interval = 2f;
+    internal const float Interval = 2f;
 
     /// <summary>
     /// Holds the player's own value for each entry the host has overwritten. A non-empty map means
@@ -72,8 +72,6 @@ internal static class ConfigSync
         UnityEngine.Object.DontDestroyOnLoad(runner);
         runner.AddComponent<ConfigSyncRunner>().Tick = Tick;
     }
-
-    internal static float TickInterval => Interval;
 
     private static void Tick()
     {
@@ -260,7 +258,7 @@ public class ConfigSyncRunner : MonoBehaviour
         {
             return;
         }
-        _timer = ConfigSync.TickInterval;
+        _timer = ConfigSync.Interval;
         try
         {
             Tick?.Invoke();
