@@ -23,11 +23,11 @@ internal static class ConfigSync
     /// <summary>How often the published values are checked for changes.</summary>
     internal const float Interval = 2f;
 
+    private static readonly HashSet<string> LocalKeys = new();
     /// <summary>
     /// Holds the player's own value for each entry the host has overwritten. A non-empty map means
     /// host values are active.
     /// </summary>
-    private static readonly HashSet<string> LocalKeys = new();
     private static readonly Dictionary<ConfigDefinition, string> Own = new();
 
     private static ConfigFile? _cfg;
