@@ -55,7 +55,7 @@ internal static class KatanaModel
         // 0.95, s ≈ 0.515.
         float s = t <= TipStart ? 1f : Mathf.Lerp(1f, Sori, (t - TipStart) / (1f - TipStart));
         // From BladeThick at the heel to 35% of it at the point
-        float width = BladeThick * Mathf.Lerp(0.35f, 1f, s);
+        float thickness = BladeThick * Mathf.Lerp(0.35f, 1f, s);
         float top = BladeWidth / 2f;
         // 0 at the heel, rising to 0.03 m at the tip.
         float yo = BladeYOffset(t);
@@ -65,11 +65,11 @@ internal static class KatanaModel
         // cutting bevel.
         return new[]
         {
-            new Vector3(-width * 0.5f, Y(top), z),
-            new Vector3( width * 0.5f, Y(top), z),
-            new Vector3( width * 0.5f, Y(-0.0068f), z),
+            new Vector3(-thickness * 0.5f, Y(top), z),
+            new Vector3( thickness * 0.5f, Y(top), z),
+            new Vector3( thickness * 0.5f, Y(-0.0068f), z),
             new Vector3(0f, Y(-top), z),
-            new Vector3(-width * 0.5f, Y(-0.0068f), z)
+            new Vector3(-thickness * 0.5f, Y(-0.0068f), z)
         };
     }
 
